@@ -1,0 +1,8 @@
+namespace ZenveRen.Events
+{
+    public class LoadingMessage
+    {
+        public bool IsLoading { get; set; }
+    }
+
+}

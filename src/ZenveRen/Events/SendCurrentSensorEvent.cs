@@ -1,0 +1,4 @@
+namespace ZenveRen.Events
+{
+    public delegate void SendCurrentSensorEvent(object sender, SendCurrentSensor e);
+}

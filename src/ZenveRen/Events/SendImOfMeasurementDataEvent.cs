@@ -1,0 +1,4 @@
+namespace ZenveRen.Events
+{
+    public delegate void SendImOfMeasurementDataEvent(object sender, SendImOfMeasurementData e);
+}

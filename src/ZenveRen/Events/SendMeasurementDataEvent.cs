@@ -1,0 +1,4 @@
+namespace ZenveRen.Events
+{
+    public delegate void SendMeasurementDataEvent(object sender, SendMeasurementData e);
+}
