@@ -73,7 +73,7 @@ namespace ZenveRen.Scripting
             int sdx = 0;
             for (int i = 0; i < DataCollection.ImuMagData.Length; i++)
             {
-                if (DataCollection.Sensors[i] == Sensor.SensorType.IMU)
+                if (DataCollection.Sensors[i] == SdkDataCollection.SensorTypes.SENSOR_TRIGNO_IMU)
                 {
                     foreach (var c in DataCollection.ImuMagData[i])
                     {
