@@ -454,6 +454,10 @@ namespace ZenveRen
                     }
                     if (gyrocounter[0].Count == 5)
                     {
+                        if (SendGyroData != null)
+                        {
+                            SendGyroData(this, new SendMeasurementData(gyrocounter));
+                        }
                         gyrocounter =
                             Enumerable.Range(0, 16).Select(i => new List<Measurement<float>>()).ToArray();
                     }
