@@ -431,7 +431,7 @@ namespace ZenveRen
                             ImuAccData[i].Add(new Measurement<float>(br.ReadSingle(), br.ReadSingle(), br.ReadSingle()));
                             accounter[i].Add(ImuAccData[i].LastMeasurement());
                         }
-                        lock (ImGyrogDataSync)
+                        lock (ImGyroDataSync)
                         {
                             ImuGyroData[i].Add(new Measurement<float>(br.ReadSingle(), br.ReadSingle(), br.ReadSingle()));
                             gyrocounter[i].Add(ImuGyroData[i].LastMeasurement());
@@ -545,7 +545,7 @@ namespace ZenveRen
         }
 
         public object ImAccDataSync = new object();
-        public object ImGyrogDataSync = new object();
+        public object ImGyroDataSync = new object();
         public object ImMagDataSync = new object();
 
         // flags

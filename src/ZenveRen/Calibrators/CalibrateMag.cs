@@ -52,15 +52,15 @@ namespace ZenveRen.Scripting
 
             MagCalibration magCal = new MagCalibration(input1.ToArray(), input2.ToArray(), input3.ToArray());
 
-            var c3000Session = LocalSession as MagCalSession;
-            if (c3000Session != null)
+            var magSession = LocalSession as MagCalSession;
+            if (magSession != null)
             {
-                int offset = c3000Session.SensorsInSessionIdx.IndexOf(sensor);
-                c3000Session.FitGoodness[offset] = magCal.GetFitGoodness();
-                c3000Session.DataSpread[offset] = magCal.GetDataSpread();
-                c3000Session.SpikeCount[offset] = magCal.SpikeDetector();
-                c3000Session.OutlierDetected[offset] = magCal.DetectOutliers();
-                c3000Session.HasData[offset] = true;
+                int offset = magSession.SensorsInSessionIdx.IndexOf(sensor);
+                magSession.FitGoodness[offset] = magCal.GetFitGoodness();
+                magSession.DataSpread[offset] = magCal.GetDataSpread();
+                magSession.SpikeCount[offset] = magCal.SpikeDetector();
+                magSession.OutlierDetected[offset] = magCal.DetectOutliers();
+                magSession.HasData[offset] = true;
             }
         }
 
@@ -84,13 +84,13 @@ namespace ZenveRen.Scripting
 
                     MagCalibration magCal = new MagCalibration(input1.ToArray(), input2.ToArray(), input3.ToArray());
 
-                    var c3000Session = LocalSession as MagCalSession;
-                    if (c3000Session != null)
+                    var magSession = LocalSession as MagCalSession;
+                    if (magSession != null)
                     {
-                        c3000Session.FitGoodness[sdx] = magCal.GetFitGoodness();
-                        c3000Session.DataSpread[sdx] = magCal.GetDataSpread();
-                        c3000Session.SpikeCount[sdx] = magCal.SpikeDetector();
-                        c3000Session.HasData[sdx] = true;
+                        magSession.FitGoodness[sdx] = magCal.GetFitGoodness();
+                        magSession.DataSpread[sdx] = magCal.GetDataSpread();
+                        magSession.SpikeCount[sdx] = magCal.SpikeDetector();
+                        magSession.HasData[sdx] = true;
                     }
 
                     sdx++;
