@@ -86,7 +86,7 @@ namespace ZenveRen
         {
             try
             {
-                mCommandSocket = new TcpClient(ServerUrl, 50040);
+                mCommandSocket = new TcpClient(ServerUrl, WPFChart.DataComms.CommandPort);
                 mCommandStream = mCommandSocket.GetStream();
                 mCommandReader = new StreamReader(mCommandStream, Encoding.ASCII);
                 mCommandWriter = new StreamWriter(mCommandStream, Encoding.ASCII);
@@ -201,10 +201,10 @@ namespace ZenveRen
                 ImuMagData[i] = new MeasurementSet<float>();
             }
 
-            mEmgSocket = new TcpClient(ServerUrl, 50041);
-            mAccSocket = new TcpClient(ServerUrl, 50042);
-            mImuEmgSocket = new TcpClient(ServerUrl, 50043);
-            mImuAuxSocket = new TcpClient(ServerUrl, 50044);
+            mEmgSocket = new TcpClient(ServerUrl, WPFChart.DataComms.EmgPort);
+            mAccSocket = new TcpClient(ServerUrl, WPFChart.DataComms.AccPort);
+            mImuEmgSocket = new TcpClient(ServerUrl, WPFChart.DataComms.ImuEmgDataPort);
+            mImuAuxSocket = new TcpClient(ServerUrl, WPFChart.DataComms.ImuAuxDataPort);
 
             mEmgStream = mEmgSocket.GetStream();
             mAccStream = mAccSocket.GetStream();
@@ -250,10 +250,10 @@ namespace ZenveRen
                 ImuQuatData[i] = new List<ImOfMeasurement>();
             }
 
-            mEmgSocket = new TcpClient(ServerUrl, 50041);
-            mAccSocket = new TcpClient(ServerUrl, 50042);
-            mImuEmgSocket = new TcpClient(ServerUrl, 50043);
-            mImuAuxSocket = new TcpClient(ServerUrl, 50044);
+            mEmgSocket = new TcpClient(ServerUrl, WPFChart.DataComms.EmgPort);
+            mAccSocket = new TcpClient(ServerUrl, WPFChart.DataComms.AccPort);
+            mImuEmgSocket = new TcpClient(ServerUrl, WPFChart.DataComms.ImuEmgDataPort);
+            mImuAuxSocket = new TcpClient(ServerUrl, WPFChart.DataComms.ImuAuxDataPort);
 
             mEmgStream = mEmgSocket.GetStream();
             mAccStream = mAccSocket.GetStream();
@@ -452,7 +452,7 @@ namespace ZenveRen
                         accounter =
                             Enumerable.Range(0, 16).Select(i => new List<Measurement<float>>()).ToArray();
                     }
-                    if (gyrocounter[0].Count == 5)
+                    if (gyrocounter[0].Count == ImBufferSize)
                     {
                         if (SendGyroData != null)
                         {
@@ -461,7 +461,7 @@ namespace ZenveRen
                         gyrocounter =
                             Enumerable.Range(0, 16).Select(i => new List<Measurement<float>>()).ToArray();
                     }
-                    if (magcounter[0].Count == 5)
+                    if (magcounter[0].Count == ImBufferSize)
                     {
                         if (SendMagData != null)
                         {
@@ -507,7 +507,7 @@ namespace ZenveRen
                         quatCounter[i].Add(ofQuat);
 
                     }
-                    if (quatCounter[0].Count == 5)
+                    if (quatCounter[0].Count == ImBufferSize)
                     {
                         if (SendImOfData != null)
                         {

@@ -20,7 +20,7 @@ namespace ZenveRen.Scripting
         {
             mPath = path;
 
-            Messenger.Default.Send( new GalaSoft.MvvmLight.Messaging.NotificationMessage("Starting Master"));
+            Messenger.Default.Send(new NotificationMessage("Starting Master"));
             SetupOf();
 
             mDataCollection.StartOF();
